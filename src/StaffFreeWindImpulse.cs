@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using BepInEx.Configuration;
 using HarmonyLib;
+using MT.Core;
 using MT.Core.Habilidades;
 using MT.Core.I18n;
 using MT.Core.Mana;
