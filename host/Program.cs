@@ -359,7 +359,8 @@ namespace CalvoDexHost
             File.WriteAllLines(path, lines);
         }
 
-        private static void Changed(string key, string value, string line = null)
+        // Prints a value when it differs from the one last printed; the first one is only noted.
+        private static void Changed(string key, string value)
         {
             if (Last.TryGetValue(key, out string old) && old == value)
             {
@@ -367,9 +368,9 @@ namespace CalvoDexHost
             }
             bool first = !Last.ContainsKey(key);
             Last[key] = value;
-            if (value != null && !(first && line == null))
+            if (value != null && !first)
             {
-                Say(line ?? key + " " + value);
+                Say(key + " " + value);
             }
         }
 

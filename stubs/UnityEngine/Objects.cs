@@ -181,8 +181,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
         private static void Collect<T>(GameObject go, bool includeInactive, List<T> result)
         {
             if (!includeInactive && !go.activeSelf)
@@ -235,7 +233,6 @@ namespace UnityEngine
         }
 
         public Vector3 forward => rotation * Vector3.forward;
-        public int childCount => children.Count;
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {

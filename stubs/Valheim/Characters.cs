@@ -135,9 +135,9 @@ public class HitData
 {
     public struct DamageTypes
     {
-        public float m_damage, m_blunt, m_slash, m_pierce, m_fire, m_frost, m_lightning, m_poison, m_spirit;
+        public float m_blunt, m_fire, m_frost, m_lightning, m_poison;
 
-        public float GetTotalDamage() => m_damage + m_blunt + m_slash + m_pierce + m_fire + m_frost + m_lightning + m_poison + m_spirit;
+        public float GetTotalDamage() => m_blunt + m_fire + m_frost + m_lightning + m_poison;
     }
 
     public DamageTypes m_damage;

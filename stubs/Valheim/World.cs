@@ -50,7 +50,6 @@ public class Inventory
 
     public void AddItem(ItemDrop.ItemData item) => m_inventory.Add(item);
     public void RemoveItem(ItemDrop.ItemData item) => m_inventory.Remove(item);
-    public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
     public List<ItemDrop.ItemData> GetEquippedItems() => m_inventory.Where(i => i.m_equipped).ToList();
 }
 
@@ -78,12 +77,9 @@ public class Piece : MonoBehaviour
 
 public class ZNet : MonoBehaviour
 {
-    public static ZNet instance;
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
-        instance = this;
         ZRoutedRpc.instance = new ZRoutedRpc();
     }
 }
