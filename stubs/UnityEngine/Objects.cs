@@ -88,6 +88,8 @@ namespace UnityEngine
             return go;
         }
 
+        private static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
         private static void FixFields(object target, Type type, Dictionary<object, object> map)
         {
             for (Type t = type; t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType)
@@ -95,7 +97,7 @@ namespace UnityEngine
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     object value = field.GetValue(target);
-                    if (value == null || field.FieldType.IsValueType && !field.FieldType.IsPrimitive && field.FieldType.Namespace == "UnityEngine")
+                    if (value == null || value is ValueType)
                     {
                         continue;
                     }
@@ -105,7 +107,7 @@ namespace UnityEngine
                     }
                     else if (value is not Object && value.GetType().IsClass && value.GetType().IsSerializable && value is not string && value is not Delegate)
                     {
-                        object copy = value is Array array ? array.Clone() : typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+                        object copy = value is Array array ? array.Clone() : MemberwiseCloneMethod.Invoke(value, null);
                         map[value] = copy;
                         if (copy is not Array)
                         {
