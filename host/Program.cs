@@ -377,7 +377,7 @@ namespace CalvoDexHost
         // What the plugin did since the last report.
         private static void Report()
         {
-            foreach (var go in EngineLoop.Created.Where(g => g.transform.parent == null && Reported.Add(g)).ToList())
+            foreach (var go in EngineLoop.Created.Where(g => g != null && g.transform.parent == null && Reported.Add(g)).ToList())
             {
                 var ps = go.GetComponentsInChildren<ParticleSystem>(true).FirstOrDefault();
                 float? life = EngineLoop.LifetimeOf(go);
