@@ -201,10 +201,10 @@ internal static class ObdatorRings
             CustomLocalization localization = LocalizationManager.Instance.GetLocalization();
             // AddTranslation takes its arguments by ref, so the language name and token need
             // locals. A failure here only loses that one token's text.
-            string english0 = "English";
-            localization.AddTranslation(ref english0, ref token, english);
-            string french0 = "French";
-            localization.AddTranslation(ref french0, ref token, french);
+            string englishLanguage = "English";
+            localization.AddTranslation(ref englishLanguage, ref token, english);
+            string frenchLanguage = "French";
+            localization.AddTranslation(ref frenchLanguage, ref token, french);
         }
         catch (Exception ex) { CalvoDexPlugin.Log.LogWarning("Could not add localization " + token + ": " + ex.Message); }
     }
